@@ -1,0 +1,8 @@
+using System.ServiceProcess;
+
+namespace AMEvtLog
+{
+    public partial class Service1 : ServiceBase
+    {
+    }
+}
