@@ -635,7 +635,7 @@ namespace AAMCSLibrary
         /// RunApp]". The second argument, when passed, replaces the caller name.
         /// </summary>
         public static string LogPos(
-            string sTitle,
+            string sTitle = "",
             [CallerMemberName] string callername = "",
             [CallerFilePath] string callerfile = "",
             [CallerLineNumber] int lineNum = 0)
