@@ -835,7 +835,7 @@ namespace AAMUpdateService
 
         }
 
-        private bool ExtractSetup(string sBaseDir, string sSetupFile)
+        internal static bool ExtractSetup(string sBaseDir, string sSetupFile)
         {
             try
             {

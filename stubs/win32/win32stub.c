@@ -123,8 +123,12 @@ int CreateProcessAsUser(void *token, const char *app, const char *cmdline, void 
                         PROCESS_INFORMATION *info)
 {
     char **argv = split_command_line(cmdline ? cmdline : app);
+    const char *prog = app ? app : argv[0];
     pid_t pid;
-    int err = posix_spawnp(&pid, app ? app : argv[0], NULL, NULL, argv, environ);
+    /* A program that exists under its own name (Windows paths are plain names here) starts as it
+       is; any other is looked up on PATH, as Windows looks beyond the current folder. */
+    int err = access(prog, F_OK) == 0 ? posix_spawn(&pid, prog, NULL, NULL, argv, environ)
+                                      : posix_spawnp(&pid, prog, NULL, NULL, argv, environ);
 
     free(argv[0]);
     free(argv);

@@ -1,0 +1,238 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Sockets;
+using System.ServiceProcess;
+using System.Text;
+using System.Threading;
+using AAMCSLibrary;
+using AAMCSLibrary.Tests;
+using Microsoft.Win32;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace AAMUpdateService.Tests
+{
+    /// <summary>
+    /// Mono maps no paths: C:\AutoPasswordAccessManager\X is one file name in the working folder,
+    /// next to the folder C:\AutoPasswordAccessManager. The service runs in a scratch folder.
+    /// </summary>
+    public class UpdateServiceTests
+    {
+        const string InstDir = @"C:\AutoPasswordAccessManager";
+        const string SubKey = @"SOFTWARE\braneRia\AutoPassword Access Manager";
+        static readonly string Scratch = Path.Combine(Path.GetTempPath(), "aamupd-" + Guid.NewGuid().ToString("N"));
+        static readonly string Record = Path.Combine(Scratch, "launched.txt");
+
+        class TestService : AAMUpdateService
+        {
+            public void SessionChange(SessionChangeReason reason, int id)
+            {
+                var ctor = typeof(SessionChangeDescription).GetConstructors(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)[0];
+                OnSessionChange((SessionChangeDescription)ctor.Invoke(new object[] { reason, id }));
+            }
+        }
+
+        static UpdateServiceTests()
+        {
+            Directory.CreateDirectory(Path.Combine(Scratch, InstDir));
+            Directory.SetCurrentDirectory(Scratch);
+            Environment.SetEnvironmentVariable("PROGRAMDATA", Path.Combine(Scratch, "pd"));
+            string stubBin = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/bin"));
+            Environment.SetEnvironmentVariable("PATH", stubBin + ":" + Environment.GetEnvironmentVariable("PATH"));
+            foreach (string app in new[] { "AAMUpdate.exe", "AAMAgent.exe" })
+            {
+                string script = Path.Combine(Scratch, InstDir + @"\" + app);
+                File.WriteAllText(script, "#!/bin/sh\necho \"$0 $*\" >> \"" + Record + "\"\n");
+                Process.Start("chmod", "+x \"" + script + "\"").WaitForExit();
+            }
+        }
+
+        public UpdateServiceTests()
+        {
+            Directory.SetCurrentDirectory(Scratch);
+            File.Delete(Record);
+            SetReg("AAMAgentType", "");
+        }
+
+        static void SetReg(string name, object value)
+        {
+            new ModifyRegistry().Write(name.ToUpper(), value, value is int ? RegistryValueKind.DWord : RegistryValueKind.String);
+        }
+
+        // The service's own mixed-case writes are read back as written.
+        static object RawReg(string name)
+        {
+            using (RegistryKey k = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64).OpenSubKey(SubKey))
+                return k.GetValue(name);
+        }
+
+        static string WaitForLaunch()
+        {
+            for (int i = 0; i < 100 && !File.Exists(Record); i++)
+                Thread.Sleep(100);
+            Thread.Sleep(100);
+            return File.Exists(Record) ? File.ReadAllText(Record) : "";
+        }
+
+        static string[] Handshake()
+        {
+            using (TcpClient client = new TcpClient("127.0.0.1", 54545))
+            {
+                NetworkStream stream = client.GetStream();
+                byte[] frame = new byte[32];
+                Encoding.ASCII.GetBytes("start_update").CopyTo(frame, 0);
+                stream.Write(frame, 0, frame.Length);
+                return new[] { ReadFrame(stream), ReadFrame(stream) };
+            }
+        }
+
+        static string ReadFrame(NetworkStream stream)
+        {
+            byte[] frame = new byte[32];
+            int n = 0;
+            while (n < 32)
+            {
+                int r = stream.Read(frame, n, 32 - n);
+                if (r == 0) break;
+                n += r;
+            }
+            return Encoding.ASCII.GetString(frame, 0, n).TrimEnd('\0');
+        }
+
+        static void WaitForReg(string name, string value)
+        {
+            for (int i = 0; i < 50 && !Equals(RawReg(name), value); i++)
+                Thread.Sleep(100);
+        }
+
+        [Fact]
+        public void CheckProcessFollowsLogonErrorCode()
+        {
+            AAMUpdateService service = new AAMUpdateService();
+
+            SetReg("LogonErrorCode", 9500);
+            SetReg("AMUpdateServiceRun", "0");
+            Assert.True(service.CheckProcess());
+            Assert.Equal("1", RawReg("AMUpdateServiceRun"));
+
+            SetReg("LogonErrorCode", 9400);
+            Assert.False(service.CheckProcess());
+            Assert.Equal(9100, RawReg("LogonErrorCode"));
+
+            SetReg("LogonErrorCode", 9001);
+            Assert.True(service.CheckProcess());
+            Assert.EndsWith(@"AAMUpdate.exe execute_uninst", WaitForLaunch().Trim());
+
+            // The installed engine already has the setup's version: FinishUpdate.
+            string engine = typeof(AAMUpdateService).Assembly.Location;
+            string version = FileVersionInfo.GetVersionInfo(engine).FileVersion;
+            File.Copy(engine, InstDir + @"\NMSvcEngine.dll", true);
+            SetReg("LogonErrorCode", 9100);
+            SetReg("UpdateSetupFile", "AAM_" + version + ".exe");
+            Assert.True(service.CheckProcess());
+            Assert.Equal(0, RawReg("LogonErrorCode"));
+            Assert.Equal(InstDir + @"\AAM_" + version + ".exe", RawReg("DeleteUpdateFile"));
+            File.Delete(InstDir + @"\NMSvcEngine.dll");
+        }
+
+        [Fact]
+        public void NewerSetupStartsAAMUpdateAndTheServerReportsAMissingSetup()
+        {
+            SetReg("LogonErrorCode", 9100);
+            SetReg("UpdateSetupFile", "AAM_9.9.9.9_missing.exe");
+            SetReg("INSORUPD", "0");
+            RawWrite("INSORUPD", "0");
+
+            Assert.True(new AAMUpdateService().CheckProcess());
+            Assert.EndsWith("AAMUpdate.exe update", WaitForLaunch().Trim());
+
+            Assert.Equal(new[] { "start_ok", "update_nk" }, Handshake());
+            WaitForReg("INSORUPD", "1");
+            Assert.Equal("1", RawReg("INSORUPD"));
+        }
+
+        [Fact]
+        public void UpdateServerAppliesARealArchive()
+        {
+            string src = Path.Combine(Scratch, "pkg");
+            Directory.CreateDirectory(src);
+            File.WriteAllText(Path.Combine(src, "new.txt"), "v2");
+            string archive = Path.Combine(Scratch, InstDir, "AAM_9.9.9.9_setup.7z");
+            File.Delete(archive);
+            Process.Start("7z", "a -bd \"" + archive + "\" \"" + Path.Combine(src, "new.txt") + "\"").WaitForExit();
+            SetReg("LogonErrorCode", 9100);
+            SetReg("UpdateSetupFile", "AAM_9.9.9.9_setup.7z");
+            RawWrite("AAMUpdated", "0");
+
+            Assert.True(new AAMUpdateService().CheckProcess());
+            Assert.Equal(new[] { "start_ok", "update_ok" }, Handshake());
+            WaitForReg("AAMUpdated", "1");
+
+            Assert.Equal("v2", File.ReadAllText(Path.Combine(Scratch, InstDir, "new.txt")));
+            Assert.False(Directory.Exists(Path.Combine(Scratch, InstDir, "update")));
+            Assert.Equal("1", RawReg("AAMUpdated"));
+        }
+
+        static void RawWrite(string name, string value)
+        {
+            new ModifyRegistry().Write(name, value, RegistryValueKind.String);
+        }
+
+        [Fact]
+        public void SessionLogonStartsTheTrayAndBacksUpLogoffRestores()
+        {
+            string back = Environment.GetEnvironmentVariable("PROGRAMDATA") + @"\AutoPassword Access Manager\back";
+            // Every file the folder lists must also stand under its Windows name.
+            foreach (string f in Directory.GetFiles(InstDir))
+                File.Delete(f);
+            File.WriteAllText(Path.Combine(InstDir, "a.txt"), "a");
+            File.WriteAllText(InstDir + @"\a.txt", "a");
+            SetReg("AAMAgentType", "1");
+            SetReg("UserID", "u1");
+            TestService service = new TestService();
+
+            service.SessionChange(SessionChangeReason.SessionLogon, 1);
+            Assert.True(File.Exists(back + @"\a.txt"));
+            Assert.Contains("AAMAgent.exe tray E007C2C33CA9446CBE1CA2B8126770F7 1^", WaitForLaunch());
+            SetReg("AAMAgentType", "");
+
+            File.WriteAllText(Path.Combine(back, "b.txt"), "b");
+            File.WriteAllText(back + @"\b.txt", "b");
+            File.Delete(InstDir + @"\b.txt");
+            service.SessionChange(SessionChangeReason.SessionLock, 1);
+            Assert.Equal("b", File.ReadAllText(InstDir + @"\b.txt"));
+        }
+
+        [Fact]
+        public void UpdateCheckDownloadsTheAnnouncedSetup()
+        {
+            AAMUpdateService service = new AAMUpdateService();
+            string file = "AAM_3.0.0.0_dl.exe";
+            File.Delete(InstDir + @"\" + file);
+            SetReg("OfflineLogin", 0);
+            SetReg("DeleteUpdateFile", "");
+
+            using (TestServer srv = new TestServer(200, "setup-bytes"))
+            {
+                SetReg("UpdateCheckResult", srv.Url + file + "," + file + ",Y");
+                SetReg("AutoUpdate", "N");
+                service.UpdateCheck(0);
+                Assert.False(File.Exists(InstDir + @"\" + file));
+
+                SetReg("AutoUpdate", "Y");
+                SetReg("OfflineLogin", 1);
+                service.UpdateCheck(0);
+                Assert.False(File.Exists(InstDir + @"\" + file));
+
+                SetReg("OfflineLogin", 0);
+                service.UpdateCheck(0);
+            }
+
+            Assert.Equal("setup-bytes", File.ReadAllText(InstDir + @"\" + file));
+            Assert.Equal(file, RawReg("UpdateSetupFile"));
+            Assert.Equal(9400, RawReg("LogonErrorCode"));
+        }
+    }
+}
