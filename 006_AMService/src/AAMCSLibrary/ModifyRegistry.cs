@@ -126,6 +126,12 @@ namespace AAMCSLibrary
             }
         }
 
+        // write a string value.
+        public void Write(string keyName, object value)
+        {
+            Write(keyName, value, RegistryValueKind.String);
+        }
+
         // write to specific sub key.
         public void Write(string subkey, string keyName, object value, RegistryValueKind valueKind)
         {
