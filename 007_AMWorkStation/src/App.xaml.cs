@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace AMWorkStation
+{
+    /// <summary>
+    /// App.xaml에 대한 상호 작용 논리
+    /// </summary>
+    public partial class App : Application
+    {
+    }
+}
