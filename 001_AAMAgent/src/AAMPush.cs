@@ -7,7 +7,7 @@ namespace AAMAgent
 {
     public class AAMPush : PushClient
     {
-        public OnPushRecvComplete _pushRecvComplete;
+        public AAMCSLibrary.OnPushRecvComplete _pushRecvComplete;
 
         public override void OnAuthResult(bool passed, string token)
         {
@@ -26,6 +26,13 @@ namespace AAMAgent
         {
             // A message that is not JSON makes Parse throw, and this method does not catch it.
             JObject job = JObject.Parse(message);
+
+            // A push with a type, such as an approval request, goes on as the JSON it is.
+            if (job["push_type"] != null)
+            {
+                _pushRecvComplete(message);
+                return;
+            }
 
             // A missing field gives null, which Append writes as nothing.
             string sId = job["userid"]?.ToString();

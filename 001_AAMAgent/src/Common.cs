@@ -12,6 +12,9 @@ namespace AAMAgent
 {
     public class Common
     {
+        public const int LOG_ERROR = 1;
+        public const int LOG_INFO = 4;
+
         public delegate void AppDelegate(int iType, object obj);
         public static AppDelegate g_AppDelegate = null;
 
@@ -20,8 +23,8 @@ namespace AAMAgent
         public delegate void MessageBoxDelegate(string sParam);
         public static Dictionary<string, object> g_dicMessagBoxParam = new Dictionary<string, object>();
 
-        public static AMPush g_push0 = null;
-        public static AMPush g_push1 = null;
+        public static AAMPush g_push0 = null;
+        public static AAMPush g_push1 = null;
 
         public delegate void MessageDelegate(string sTitle, string sMsg, string sUrl);
         public static MessageDelegate g_MessageDelegate = null;
@@ -101,8 +104,8 @@ namespace AAMAgent
 
         public static void InitPush()
         {
-            g_push0 = new AMPush();
-            g_push1 = new AMPush();
+            g_push0 = new AAMPush();
+            g_push1 = new AAMPush();
         }
 
         /// <summary>
@@ -139,7 +142,7 @@ namespace AAMAgent
         /// when the window builds its content. Opening a second box before the first reads it would
         /// overwrite them.
         /// </summary>
-        public static void ShowMessageBox(int iWidth, int iHeight, string sMsg, bool bOK, bool bCancel, MessageBoxDelegate msgDele)
+        public static void ShowMessageBox(int iWidth, int iHeight, string sMsg, bool bOK, bool bCancel = false, MessageBoxDelegate msgDele = null)
         {
             // Clear first so no keys are left over from an earlier box.
             g_dicMessagBoxParam.Clear();

@@ -204,45 +204,45 @@ namespace AAMAgent
         /// Any missing key throws and lands in the catch, so every property after that key keeps
         /// its earlier value.
         /// </summary>
-        void PostResetKr()
+        void PostResetTexts(Dictionary<string, string> dic)
         {
             try
             {
-                p_sExit = m_dicKr["Exit"];
-                p_sNext = m_dicKr["Next"];
-                p_sCancel = m_dicKr["Cancel"];
-                p_sRegister = m_dicKr["Register"];
-                p_sRemove = m_dicKr["Remove"];
-                p_sOK = m_dicKr["OK"];
-                p_sGoto = m_dicKr["Goto"];
-                p_sTimeOfReceipt = m_dicKr["TimeOfReceipt"];
-                p_sApproverTempPassTitle = m_dicKr["ApproverTempPassTitle"];
-                p_sRequesterID = m_dicKr["RequesterID"];
-                p_sRequesterIDBank = m_dicKr["RequesterIDBank"];
-                p_sRequesterName = m_dicKr["RequesterName"];
-                p_sPCNickname = m_dicKr["PCNickname"];
-                p_sPleaseClickApprovalURL = m_dicKr["PleaseClickApprovalURL"];
-                p_sApproverWebpage = m_dicKr["ApproverWebpage"];
-                p_sNoLastTempPasswordInfo = m_dicKr["NoLastTempPasswordInfo"];
+                p_sExit = dic["Exit"];
+                p_sNext = dic["Next"];
+                p_sCancel = dic["Cancel"];
+                p_sRegister = dic["Register"];
+                p_sRemove = dic["Remove"];
+                p_sOK = dic["OK"];
+                p_sGoto = dic["Goto"];
+                p_sTimeOfReceipt = dic["TimeOfReceipt"];
+                p_sApproverTempPassTitle = dic["ApproverTempPassTitle"];
+                p_sRequesterID = dic["RequesterID"];
+                p_sRequesterIDBank = dic["RequesterIDBank"];
+                p_sRequesterName = dic["RequesterName"];
+                p_sPCNickname = dic["PCNickname"];
+                p_sPleaseClickApprovalURL = dic["PleaseClickApprovalURL"];
+                p_sApproverWebpage = dic["ApproverWebpage"];
+                p_sNoLastTempPasswordInfo = dic["NoLastTempPasswordInfo"];
 
 
                 // The property name and the resource key differ here: the key is
                 // ManageFingerPrint.
-                p_sFingerprintsManagement = m_dicKr["ManageFingerPrint"];
-                p_sRequestAuthApproval = m_dicKr["RequestAuthApproval"];
+                p_sFingerprintsManagement = dic["ManageFingerPrint"];
+                p_sRequestAuthApproval = dic["RequestAuthApproval"];
 
-                p_sSearchingForUserInfo = m_dicKr["SearchingForUserInfo"];
-                p_sRegisterFingerprint = m_dicKr["RegisterFingerprint"];
-                p_sRemoveFingerprint = m_dicKr["RemoveFingerprint"];
-                p_sNoFingerprintDevice = m_dicKr["NoFingerprintDevice"];
-                p_sNoRegisterdFingerprintDevice = m_dicKr["NoRegisterdFingerprintDevice"];
-                p_sFailRegisterFingerprintServer = m_dicKr["FailRegisterFingerprintServer"];
-                p_sSuccessRegisterFingerprintServer = m_dicKr["SuccessRegisterFingerprintServer"];
-                p_sPutFingerToDevice = m_dicKr["PutFingerToDevice"];
-                p_sRegisteringFingerprint = m_dicKr["RegisteringFingerprint"];
-                p_sSuccessRemoveFingerprintServer = m_dicKr["SuccessRemoveFingerprintServer"];
-                p_sRegisterFingerprintCanceled = m_dicKr["RegisterFingerprintCanceled"];
-                p_sFailedToAuth = m_dicKr["FailedToAuth"];
+                p_sSearchingForUserInfo = dic["SearchingForUserInfo"];
+                p_sRegisterFingerprint = dic["RegisterFingerprint"];
+                p_sRemoveFingerprint = dic["RemoveFingerprint"];
+                p_sNoFingerprintDevice = dic["NoFingerprintDevice"];
+                p_sNoRegisterdFingerprintDevice = dic["NoRegisterdFingerprintDevice"];
+                p_sFailRegisterFingerprintServer = dic["FailRegisterFingerprintServer"];
+                p_sSuccessRegisterFingerprintServer = dic["SuccessRegisterFingerprintServer"];
+                p_sPutFingerToDevice = dic["PutFingerToDevice"];
+                p_sRegisteringFingerprint = dic["RegisteringFingerprint"];
+                p_sSuccessRemoveFingerprintServer = dic["SuccessRemoveFingerprintServer"];
+                p_sRegisterFingerprintCanceled = dic["RegisterFingerprintCanceled"];
+                p_sFailedToAuth = dic["FailedToAuth"];
             }
             catch (Exception ex)
             {
@@ -251,22 +251,14 @@ namespace AAMAgent
             }
         }
 
-        /// <summary>
-        /// Only Exit and TimeOfReceipt are set for English. Every other property keeps whatever
-        /// value it had before, which is null on a first start in English.
-        /// </summary>
+        void PostResetKr()
+        {
+            PostResetTexts(m_dicKr);
+        }
+
         void PostResetEn()
         {
-            try
-            {
-                p_sExit = m_dicEn["Exit"];
-                p_sTimeOfReceipt = m_dicEn["TimeOfReceipt"];
-
-            }
-            catch (Exception ex)
-            {
-                System.Windows.MessageBox.Show(ex.ToString());
-            }
+            PostResetTexts(m_dicEn);
         }
 
         /// <summary>
