@@ -14,20 +14,6 @@ namespace AAMCSLibrary.Tests
 {
     public class FuncTests
     {
-        const string SubKey = @"SOFTWARE\braneRia\AutoPassword Access Manager";
-
-        // Mono's registry is case-sensitive and ModifyRegistry.Read looks names up upper-cased.
-        static void SetReg(string name, object value)
-        {
-            new ModifyRegistry().Write(name.ToUpper(), value, value is int ? RegistryValueKind.DWord : RegistryValueKind.String);
-        }
-
-        static object RawReg(string name)
-        {
-            using (RegistryKey k = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64).OpenSubKey(SubKey))
-                return k.GetValue(name);
-        }
-
         static string Temp()
         {
             string dir = Path.Combine(Path.GetTempPath(), "aamlib-" + Guid.NewGuid().ToString("N"));
@@ -71,10 +57,10 @@ namespace AAMCSLibrary.Tests
         {
             using (TestServer srv = new TestServer(200, "{\"r\":1}", "JSESSIONID_BDP=sess1; Path=/"))
             {
-                SetReg("AHP0", srv.Url + "api");
-                SetReg("AHP1", "{\"q\":2}");
-                SetReg("LastCookie", "");
-                SetReg("AHP", 0);
+                TestRegistry.Set("AHP0", srv.Url + "api");
+                TestRegistry.Set("AHP1", "{\"q\":2}");
+                TestRegistry.Set("LastCookie", "");
+                TestRegistry.Set("AHP", 0);
                 HttpThreadData htd = new HttpThreadData();
 
                 Func.AAMttpPost(htd).Wait();
@@ -85,14 +71,14 @@ namespace AAMCSLibrary.Tests
                 Assert.Equal("{\"r\":1}", reg.Read("AHP1"));
                 Assert.Equal(1, reg.DwordRead("AHP"));
                 Assert.True(htd.bFinish);
-                Assert.Equal("JSESSIONID=sess1", RawReg("LastCookie"));
+                Assert.Equal("JSESSIONID=sess1", TestRegistry.Raw("LastCookie"));
             }
 
             // The next call sends the stored cookie back.
             using (TestServer srv = new TestServer(200, "{}"))
             {
-                SetReg("AHP0", srv.Url);
-                SetReg("LastCookie", "JSESSIONID=sess1");
+                TestRegistry.Set("AHP0", srv.Url);
+                TestRegistry.Set("LastCookie", "JSESSIONID=sess1");
                 Func.AAMttpPost(new HttpThreadData()).Wait();
                 Assert.Contains("JSESSIONID=sess1", srv.CookieHeader);
             }
@@ -103,9 +89,9 @@ namespace AAMCSLibrary.Tests
         {
             using (TestServer srv = new TestServer(500, "boom"))
             {
-                SetReg("AHP0", srv.Url);
-                SetReg("AHP1", "{}");
-                SetReg("LastCookie", "");
+                TestRegistry.Set("AHP0", srv.Url);
+                TestRegistry.Set("AHP1", "{}");
+                TestRegistry.Set("LastCookie", "");
                 HttpThreadData htd = new HttpThreadData();
 
                 Func.AAMttpPost(htd).Wait();
@@ -197,15 +183,15 @@ namespace AAMCSLibrary.Tests
             File.WriteAllText(Path.Combine(dir, "AAMAgent.exe"), "#!/bin/sh\nprintf '%s\\n' \"$@\" > \"" + record + "\"\n");
             Process.Start("chmod", "+x " + Path.Combine(dir, "AAMAgent.exe")).WaitForExit();
 
-            SetReg("AAMAgentType", "");
+            TestRegistry.Set("AAMAgentType", "");
             Assert.False(Func.StartAAMAgentTray(dir + "/", 1));
             Thread.Sleep(500);
             Assert.False(File.Exists(record));
 
-            SetReg("AAMAgentType", "0,1");
-            SetReg("InstallerLanguage", "1042");
-            SetReg("PushServerInfo", "S1|host0,host1|9000");
-            SetReg("UserID", "user1");
+            TestRegistry.Set("AAMAgentType", "0,1");
+            TestRegistry.Set("InstallerLanguage", "1042");
+            TestRegistry.Set("PushServerInfo", "S1|host0,host1|9000");
+            TestRegistry.Set("UserID", "user1");
             Func.StartAAMAgentTray(dir + "/", 1);
 
             for (int i = 0; i < 50 && !File.Exists(record); i++)
@@ -213,7 +199,7 @@ namespace AAMCSLibrary.Tests
             Thread.Sleep(200);
             Assert.Equal(new[] { "tray", "E007C2C33CA9446CBE1CA2B8126770F7", "0,1^1042^S1|host0,host1|9000^user1" },
                 File.ReadAllLines(record));
-            SetReg("AAMAgentType", "");
+            TestRegistry.Set("AAMAgentType", "");
         }
 
         [Fact]

@@ -21,7 +21,6 @@ namespace AAMUpdateService.Tests
     public class UpdateServiceTests
     {
         const string InstDir = @"C:\AutoPasswordAccessManager";
-        const string SubKey = @"SOFTWARE\braneRia\AutoPassword Access Manager";
         static readonly string Scratch = Path.Combine(Path.GetTempPath(), "aamupd-" + Guid.NewGuid().ToString("N"));
         static readonly string Record = Path.Combine(Scratch, "launched.txt");
 
@@ -53,19 +52,7 @@ namespace AAMUpdateService.Tests
         {
             Directory.SetCurrentDirectory(Scratch);
             File.Delete(Record);
-            SetReg("AAMAgentType", "");
-        }
-
-        static void SetReg(string name, object value)
-        {
-            new ModifyRegistry().Write(name.ToUpper(), value, value is int ? RegistryValueKind.DWord : RegistryValueKind.String);
-        }
-
-        // The service's own mixed-case writes are read back as written.
-        static object RawReg(string name)
-        {
-            using (RegistryKey k = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64).OpenSubKey(SubKey))
-                return k.GetValue(name);
+            TestRegistry.Set("AAMAgentType", "");
         }
 
         static string WaitForLaunch()
@@ -103,7 +90,7 @@ namespace AAMUpdateService.Tests
 
         static void WaitForReg(string name, string value)
         {
-            for (int i = 0; i < 50 && !Equals(RawReg(name), value); i++)
+            for (int i = 0; i < 50 && !Equals(TestRegistry.Raw(name), value); i++)
                 Thread.Sleep(100);
         }
 
@@ -112,16 +99,16 @@ namespace AAMUpdateService.Tests
         {
             AAMUpdateService service = new AAMUpdateService();
 
-            SetReg("LogonErrorCode", 9500);
-            SetReg("AMUpdateServiceRun", "0");
+            TestRegistry.Set("LogonErrorCode", 9500);
+            TestRegistry.Set("AMUpdateServiceRun", "0");
             Assert.True(service.CheckProcess());
-            Assert.Equal("1", RawReg("AMUpdateServiceRun"));
+            Assert.Equal("1", TestRegistry.Raw("AMUpdateServiceRun"));
 
-            SetReg("LogonErrorCode", 9400);
+            TestRegistry.Set("LogonErrorCode", 9400);
             Assert.False(service.CheckProcess());
-            Assert.Equal(9100, RawReg("LogonErrorCode"));
+            Assert.Equal(9100, TestRegistry.Raw("LogonErrorCode"));
 
-            SetReg("LogonErrorCode", 9001);
+            TestRegistry.Set("LogonErrorCode", 9001);
             Assert.True(service.CheckProcess());
             Assert.EndsWith(@"AAMUpdate.exe execute_uninst", WaitForLaunch().Trim());
 
@@ -129,20 +116,20 @@ namespace AAMUpdateService.Tests
             string engine = typeof(AAMUpdateService).Assembly.Location;
             string version = FileVersionInfo.GetVersionInfo(engine).FileVersion;
             File.Copy(engine, InstDir + @"\NMSvcEngine.dll", true);
-            SetReg("LogonErrorCode", 9100);
-            SetReg("UpdateSetupFile", "AAM_" + version + ".exe");
+            TestRegistry.Set("LogonErrorCode", 9100);
+            TestRegistry.Set("UpdateSetupFile", "AAM_" + version + ".exe");
             Assert.True(service.CheckProcess());
-            Assert.Equal(0, RawReg("LogonErrorCode"));
-            Assert.Equal(InstDir + @"\AAM_" + version + ".exe", RawReg("DeleteUpdateFile"));
+            Assert.Equal(0, TestRegistry.Raw("LogonErrorCode"));
+            Assert.Equal(InstDir + @"\AAM_" + version + ".exe", TestRegistry.Raw("DeleteUpdateFile"));
             File.Delete(InstDir + @"\NMSvcEngine.dll");
         }
 
         [Fact]
         public void NewerSetupStartsAAMUpdateAndTheServerReportsAMissingSetup()
         {
-            SetReg("LogonErrorCode", 9100);
-            SetReg("UpdateSetupFile", "AAM_9.9.9.9_missing.exe");
-            SetReg("INSORUPD", "0");
+            TestRegistry.Set("LogonErrorCode", 9100);
+            TestRegistry.Set("UpdateSetupFile", "AAM_9.9.9.9_missing.exe");
+            TestRegistry.Set("INSORUPD", "0");
             RawWrite("INSORUPD", "0");
 
             Assert.True(new AAMUpdateService().CheckProcess());
@@ -150,7 +137,7 @@ namespace AAMUpdateService.Tests
 
             Assert.Equal(new[] { "start_ok", "update_nk" }, Handshake());
             WaitForReg("INSORUPD", "1");
-            Assert.Equal("1", RawReg("INSORUPD"));
+            Assert.Equal("1", TestRegistry.Raw("INSORUPD"));
         }
 
         [Fact]
@@ -162,8 +149,8 @@ namespace AAMUpdateService.Tests
             string archive = Path.Combine(Scratch, InstDir, "AAM_9.9.9.9_setup.7z");
             File.Delete(archive);
             Process.Start("7z", "a -bd \"" + archive + "\" \"" + Path.Combine(src, "new.txt") + "\"").WaitForExit();
-            SetReg("LogonErrorCode", 9100);
-            SetReg("UpdateSetupFile", "AAM_9.9.9.9_setup.7z");
+            TestRegistry.Set("LogonErrorCode", 9100);
+            TestRegistry.Set("UpdateSetupFile", "AAM_9.9.9.9_setup.7z");
             RawWrite("AAMUpdated", "0");
 
             Assert.True(new AAMUpdateService().CheckProcess());
@@ -172,7 +159,7 @@ namespace AAMUpdateService.Tests
 
             Assert.Equal("v2", File.ReadAllText(Path.Combine(Scratch, InstDir, "new.txt")));
             Assert.False(Directory.Exists(Path.Combine(Scratch, InstDir, "update")));
-            Assert.Equal("1", RawReg("AAMUpdated"));
+            Assert.Equal("1", TestRegistry.Raw("AAMUpdated"));
         }
 
         static void RawWrite(string name, string value)
@@ -189,14 +176,14 @@ namespace AAMUpdateService.Tests
                 File.Delete(f);
             File.WriteAllText(Path.Combine(InstDir, "a.txt"), "a");
             File.WriteAllText(InstDir + @"\a.txt", "a");
-            SetReg("AAMAgentType", "1");
-            SetReg("UserID", "u1");
+            TestRegistry.Set("AAMAgentType", "1");
+            TestRegistry.Set("UserID", "u1");
             TestService service = new TestService();
 
             service.SessionChange(SessionChangeReason.SessionLogon, 1);
             Assert.True(File.Exists(back + @"\a.txt"));
             Assert.Contains("AAMAgent.exe tray E007C2C33CA9446CBE1CA2B8126770F7 1^", WaitForLaunch());
-            SetReg("AAMAgentType", "");
+            TestRegistry.Set("AAMAgentType", "");
 
             File.WriteAllText(Path.Combine(back, "b.txt"), "b");
             File.WriteAllText(back + @"\b.txt", "b");
@@ -211,28 +198,28 @@ namespace AAMUpdateService.Tests
             AAMUpdateService service = new AAMUpdateService();
             string file = "AAM_3.0.0.0_dl.exe";
             File.Delete(InstDir + @"\" + file);
-            SetReg("OfflineLogin", 0);
-            SetReg("DeleteUpdateFile", "");
+            TestRegistry.Set("OfflineLogin", 0);
+            TestRegistry.Set("DeleteUpdateFile", "");
 
             using (TestServer srv = new TestServer(200, "setup-bytes"))
             {
-                SetReg("UpdateCheckResult", srv.Url + file + "," + file + ",Y");
-                SetReg("AutoUpdate", "N");
+                TestRegistry.Set("UpdateCheckResult", srv.Url + file + "," + file + ",Y");
+                TestRegistry.Set("AutoUpdate", "N");
                 service.UpdateCheck(0);
                 Assert.False(File.Exists(InstDir + @"\" + file));
 
-                SetReg("AutoUpdate", "Y");
-                SetReg("OfflineLogin", 1);
+                TestRegistry.Set("AutoUpdate", "Y");
+                TestRegistry.Set("OfflineLogin", 1);
                 service.UpdateCheck(0);
                 Assert.False(File.Exists(InstDir + @"\" + file));
 
-                SetReg("OfflineLogin", 0);
+                TestRegistry.Set("OfflineLogin", 0);
                 service.UpdateCheck(0);
             }
 
             Assert.Equal("setup-bytes", File.ReadAllText(InstDir + @"\" + file));
-            Assert.Equal(file, RawReg("UpdateSetupFile"));
-            Assert.Equal(9400, RawReg("LogonErrorCode"));
+            Assert.Equal(file, TestRegistry.Raw("UpdateSetupFile"));
+            Assert.Equal(9400, TestRegistry.Raw("LogonErrorCode"));
         }
     }
 }

@@ -3,6 +3,7 @@ using System.IO;
 using System.Reflection;
 using System.ServiceProcess;
 using AAMCSLibrary;
+using AAMCSLibrary.Tests;
 using AMService.Utils;
 using Microsoft.Win32;
 using Xunit;
@@ -24,19 +25,13 @@ namespace AMService.Tests
             }
         }
 
-        // Mono's registry is case-sensitive and ModifyRegistry.Read looks names up upper-cased.
-        static void SetReg(string name, string value)
-        {
-            new ModifyRegistry().Write(name.ToUpper(), value);
-        }
-
         [Fact]
         public void StartRecordsConsoleUserAndSessionChangesKeepSessionCurrent()
         {
             string pd = Path.Combine(Path.GetTempPath(), "amsvc-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("PROGRAMDATA", pd);
             Session.User.Clear();
-            SetReg("Account", "alice");
+            TestRegistry.Set("Account", "alice");
             new ModifyRegistry().Write("ADUSE", 0, RegistryValueKind.DWord);
             TestService service = new TestService();
 
@@ -58,7 +53,7 @@ namespace AMService.Tests
             service.SessionChange(SessionChangeReason.SessionUnlock, 6);
             Assert.False(Session.Get(6).IsLicense);
 
-            SetReg("Account", "");
+            TestRegistry.Set("Account", "");
             service.SessionChange(SessionChangeReason.SessionLogon, 7);
             Assert.Null(Session.Get(7));
             service.StopService();
