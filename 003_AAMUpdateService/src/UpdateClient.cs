@@ -12,17 +12,16 @@ namespace AAMUpdateService
     {
         /// <summary>
         /// Extracts the setup file named by UpdateSetupFile, found in the install folder, into the
-        /// folder "update", copies its files over the install folder and removes "update".
+        /// folder "update", copies its files over the install folder and removes "update". Runs in
+        /// the install folder, which the update server has made the working folder.
         /// </summary>
         public static bool UpdateAAM()
         {
-            string curdir = Directory.GetCurrentDirectory();
             try
             {
                 ModifyRegistry reg = new ModifyRegistry();
                 string sSetupFile = reg.Read("UpdateSetupFile", "");
 
-                Directory.SetCurrentDirectory(Func.AAM_INST_DIR_N);
                 if (sSetupFile == "" || File.Exists(sSetupFile) == false)
                 {
                     Func.WriteLog(Func.LV_ERR, "{0} UpdateAAM setup file [{1}] does not exist", Func.LogPos("AAMUpdateService"), sSetupFile);
@@ -49,10 +48,6 @@ namespace AAMUpdateService
             {
                 Func.WriteLog(Func.LV_ERR, "{0} UpdateAAM Exception => {1}", Func.LogPos("AAMUpdateService"), ex.ToString());
                 return false;
-            }
-            finally
-            {
-                Directory.SetCurrentDirectory(curdir);
             }
         }
 

@@ -71,7 +71,12 @@ namespace AAMUpdateService.Tests
                 byte[] frame = new byte[32];
                 Encoding.ASCII.GetBytes("start_update").CopyTo(frame, 0);
                 stream.Write(frame, 0, frame.Length);
-                return new[] { ReadFrame(stream), ReadFrame(stream) };
+                string[] replies = { ReadFrame(stream), ReadFrame(stream) };
+                // The service closes the connection once it has written the registry, then
+                // returns to its working folder.
+                while (ReadFrame(stream) != "") { }
+                Thread.Sleep(300);
+                return replies;
             }
         }
 
@@ -86,12 +91,6 @@ namespace AAMUpdateService.Tests
                 n += r;
             }
             return Encoding.ASCII.GetString(frame, 0, n).TrimEnd('\0');
-        }
-
-        static void WaitForReg(string name, string value)
-        {
-            for (int i = 0; i < 50 && !Equals(TestRegistry.Raw(name), value); i++)
-                Thread.Sleep(100);
         }
 
         [Fact]
@@ -136,7 +135,6 @@ namespace AAMUpdateService.Tests
             Assert.EndsWith("AAMUpdate.exe update", WaitForLaunch().Trim());
 
             Assert.Equal(new[] { "start_ok", "update_nk" }, Handshake());
-            WaitForReg("INSORUPD", "1");
             Assert.Equal("1", TestRegistry.Raw("INSORUPD"));
         }
 
@@ -155,7 +153,6 @@ namespace AAMUpdateService.Tests
 
             Assert.True(new AAMUpdateService().CheckProcess());
             Assert.Equal(new[] { "start_ok", "update_ok" }, Handshake());
-            WaitForReg("AAMUpdated", "1");
 
             Assert.Equal("v2", File.ReadAllText(Path.Combine(Scratch, InstDir, "new.txt")));
             Assert.False(Directory.Exists(Path.Combine(Scratch, InstDir, "update")));
