@@ -20,14 +20,15 @@ namespace AAMAgent
         }
 
         /// <summary>
-        /// Builds a notice of three lines: "ip (nickname)", "name (id) 접속", "connection time".
+        /// A push with a push_type, such as an approval request, is handed on as its JSON. Any other
+        /// message is a connection notice, handed on as three lines: "ip (nickname)", "name (id)
+        /// 접속", "connection time".
         /// </summary>
         public override void OnReceive(string message)
         {
             // A message that is not JSON makes Parse throw, and this method does not catch it.
             JObject job = JObject.Parse(message);
 
-            // A push with a type, such as an approval request, goes on as the JSON it is.
             if (job["push_type"] != null)
             {
                 _pushRecvComplete(message);
