@@ -16,7 +16,6 @@ namespace FilingPushClient
     public class PushClient
     {
         private TcpClient m_client;
-        private StreamWriter m_writer;
         private volatile bool m_bConnected;
 
         private string m_sIP;
@@ -39,8 +38,8 @@ namespace FilingPushClient
                 TcpClient client = new TcpClient(ip, port);
                 NetworkStream stream = client.GetStream();
                 StreamReader reader = new StreamReader(stream, new UTF8Encoding(false));
-                m_writer = new StreamWriter(stream, new UTF8Encoding(false)) { AutoFlush = true, NewLine = "\n" };
-                m_writer.WriteLine(string.Join("|", serverID, userID, clientType));
+                StreamWriter writer = new StreamWriter(stream, new UTF8Encoding(false)) { AutoFlush = true, NewLine = "\n" };
+                writer.WriteLine(string.Join("|", serverID, userID, clientType));
 
                 string[] answer = (reader.ReadLine() ?? "").Split(new[] { '|' }, 2);
                 bool passed = answer[0] == "OK";
