@@ -32,7 +32,6 @@ namespace AAMUpdate
             {
                 Func.WriteLog(Func.LV_ERR, "{0} unknown mode [{1}]", Func.LogPos("AAMUpdate"), sArg);
                 Shutdown(1);
-                return;
             }
         }
     }

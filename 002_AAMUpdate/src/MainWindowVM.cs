@@ -64,8 +64,8 @@ namespace AAMUpdate
 
         public MainWindowVM()
         {
-            p_iMainPos = Common.g_cmd;
-            p_iSubPos = Def.P_MAIN_NONE;
+            // No step yet (P_SUB_START is 0, the default): nothing is shown until a step begins.
+            p_iSubPos = -1;
         }
 
         public void Init(MainWindow win)
