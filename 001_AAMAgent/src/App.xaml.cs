@@ -64,9 +64,8 @@ namespace AAMAgent
             }
             catch (System.Threading.AbandonedMutexException exMute)
             {
-                // The wait has just acquired an abandoned mutex. It is released and closed here,
-                // and returning false lets startup continue as the first instance.
-                KillInstance(0);
+                // The wait has just acquired an abandoned mutex. It is kept, and returning false
+                // lets startup continue as the first instance.
                 ret = false;
             }
             catch (Exception ex)
@@ -185,7 +184,8 @@ namespace AAMAgent
                    
                     if (AAMCSLibrary.Func.FindWindow("AAMAgent_FingerPrintWin") > 0)
                     {
-                        m_LogonProcessWin.Show();
+                        // 다른 프로세스가 이미 지문 창을 띄웠으니 이 프로세스는 끝낸다.
+                        Application.Current.Shutdown(1);
                     }
                     else
                     {
@@ -526,7 +526,7 @@ namespace AAMAgent
             GC.Collect();
             GC.WaitForPendingFinalizers();
                 
-            if (this.msPushServerInfo != "" || this.msUserID != "")
+            if (this.msPushServerInfo.Split('|').Length > 2)
             {
                 // Expected format is "serverID|ip0,ip1|port". For example, "S1|hostA,hostB|9000"
                 // gives IP0 hostA, IP1 hostB and port 9000. Both servers share the port and server

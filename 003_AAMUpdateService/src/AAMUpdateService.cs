@@ -33,6 +33,7 @@ namespace AAMUpdateService
         private bool m_bRun = false;
         private Timer RunAAMTimer = new Timer(3000);
         private int m_iStartCount = 0;
+        private readonly object m_passLock = new object();
 
         [DllImport("user32.dll", EntryPoint = "FindWindow")]
         public static extern int FindWindow(string lpClassName, string lpWindowName);
@@ -325,17 +326,30 @@ namespace AAMUpdateService
             
             if (m_iStartCount > 60)
             {
-                CheckAMServiceAgentBackup();
-                CheckAMServiceRun();
-
-                UpdateCheck(0);
-
-                if (CheckProcess())
+                // 앞의 검사가 아직 도는 중이면 이번 틱은 건너뛴다.
+                if (Monitor.TryEnter(m_passLock) == false)
                 {
-                    _timerCheck.Stop();
+                    return;
                 }
 
-                m_iStartCount = 0;
+                try
+                {
+                    CheckAMServiceAgentBackup();
+                    CheckAMServiceRun();
+
+                    UpdateCheck(0);
+
+                    if (CheckProcess())
+                    {
+                        _timerCheck.Stop();
+                    }
+
+                    m_iStartCount = 0;
+                }
+                finally
+                {
+                    Monitor.Exit(m_passLock);
+                }
                 return;
             }
             else
@@ -365,6 +379,7 @@ namespace AAMUpdateService
                 startInfo.Arguments = args;
 
                 Process process = System.Diagnostics.Process.Start(startInfo);
+                process.Dispose();
             }
             catch (Exception ex)
             {
@@ -498,6 +513,11 @@ namespace AAMUpdateService
                             break;
                         }
                     }
+                    else
+                    {
+                        // 클라이언트가 연결을 끊었다.
+                        break;
+                    }
                 }
             }
             catch (Exception ex)
@@ -506,6 +526,7 @@ namespace AAMUpdateService
 
 
             }
+            (obj as TcpClient).Close();
         }
 
         private void StopAMService()
@@ -855,6 +876,7 @@ namespace AAMUpdateService
                 var process = Process.Start(processInfo);
                 process.WaitForExit();
                 int nResult = process.ExitCode;
+                process.Dispose();
             }
             catch (Exception ex)
             {
@@ -869,26 +891,24 @@ namespace AAMUpdateService
         {
             string strFilePath = @"C:\AutoPasswordAccessManager\AMServiceAgent.exe";
 
-            int nAMServiceAgentVerExe = -1;
+            Version nAMServiceAgentVerExe = null;
             if (File.Exists(strFilePath))
             {
                 string strFileVersion = Func.GetVersion(@"C:\AutoPasswordAccessManager\AMServiceAgent.exe");
 
-                strFileVersion = strFileVersion.Replace(".", "");
-                nAMServiceAgentVerExe = int.Parse(strFileVersion);
+                nAMServiceAgentVerExe = new Version(strFileVersion);
             }
 
             string strFilePathProgramData = @"c:\ProgramData\AutoPassword Access Manager\AMServiceAgent.exe";
 
-            int nAMServiceAgentVerProgramData = -1;
+            Version nAMServiceAgentVerProgramData = null;
             if (File.Exists(strFilePathProgramData))
             {
                 string strFileVersion = Func.GetVersion(@"c:\ProgramData\AutoPassword Access Manager\AMServiceAgent.exe");
-                strFileVersion = strFileVersion.Replace(".", "");
-                nAMServiceAgentVerProgramData = int.Parse(strFileVersion);
+                nAMServiceAgentVerProgramData = new Version(strFileVersion);
             }
 
-            if (nAMServiceAgentVerExe != -1 && nAMServiceAgentVerProgramData != -1)
+            if (nAMServiceAgentVerExe != null && nAMServiceAgentVerProgramData != null)
             {
                 if (nAMServiceAgentVerExe < nAMServiceAgentVerProgramData)
                 {

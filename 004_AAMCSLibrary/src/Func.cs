@@ -108,7 +108,7 @@ namespace AAMCSLibrary
         }
 
         //프로세스 실행
-        public static void RunProcess(string sFile, string args, bool bAdmin, bool bWait)
+        public static bool RunProcess(string sFile, string args, bool bAdmin, bool bWait)
         {
             try
             {
@@ -116,17 +116,23 @@ namespace AAMCSLibrary
 
                 proc.StartInfo.FileName = sFile;
                 proc.StartInfo.Arguments = args;
-                proc.StartInfo.UseShellExecute = false;
+                // runas는 셸 실행에서만 적용된다.
+                proc.StartInfo.UseShellExecute = bAdmin;
                 proc.StartInfo.CreateNoWindow = true;
                 proc.StartInfo.RedirectStandardOutput = false;
                 if (bAdmin)
                     proc.StartInfo.Verb = "runas";
                  proc.Start();
+                if (bWait)
+                    proc.WaitForExit();
+                proc.Dispose();
+                return true;
             }
             catch (Exception e)
             {
                 string str = e.ToString();
             }
+            return false;
         }
 
         #region "Resource file function"
@@ -169,10 +175,11 @@ namespace AAMCSLibrary
         /// </summary>
         public static void KillAAMAgentTrayByTcp()
         {
+            TcpClient client = null;
             try
             {
                 //메시지 보내기
-                TcpClient client = new TcpClient("127.0.0.1", 45454);
+                client = new TcpClient("127.0.0.1", 45454);
                 string s = "stop";
                 byte[] buff = new byte[8];
                 for (int i = 0; i < 8; i++)
@@ -192,7 +199,7 @@ namespace AAMCSLibrary
             }
             catch (Exception)
             {
-
+                client?.Close();
             }
         }
 
@@ -430,16 +437,17 @@ namespace AAMCSLibrary
                 os.Flush();
                 os.Close();
 
-                HttpWebResponse httpWResp = (HttpWebResponse)httpWReq.GetResponse();
+                using (HttpWebResponse httpWResp = (HttpWebResponse)httpWReq.GetResponse())
+                {
+                    // The response is decoded with the encoding named by encode itself. A name that
+                    // Encoding.GetEncoding does not know throws ArgumentException, which is not a
+                    // WebException and reaches the caller.
+                    StreamReader srResult = new StreamReader(httpWResp.GetResponseStream(), Encoding.GetEncoding(string.IsNullOrEmpty(encode) ? "UTF-8" : encode));
 
-                // The response is decoded with the encoding named by encode itself. A name that
-                // Encoding.GetEncoding does not know throws ArgumentException, which is not a
-                // WebException and reaches the caller.
-                StreamReader srResult = new StreamReader(httpWResp.GetResponseStream(), Encoding.GetEncoding(string.IsNullOrEmpty(encode) ? "UTF-8" : encode));
-
-                resultContent = srResult.ReadToEnd();
-                srResult.Close();
-                httpWResp.Close();
+                    resultContent = srResult.ReadToEnd();
+                    srResult.Close();
+                    httpWResp.Close();
+                }
 
                 #endregion
             }
@@ -450,6 +458,7 @@ namespace AAMCSLibrary
                     errcode = (int)((HttpWebResponse)e.Response).StatusCode;
                 else
                     errcode = -1;
+                e.Response?.Close();
             }
 
             return resultContent;
@@ -466,7 +475,9 @@ namespace AAMCSLibrary
                 string paramEncode = "UTF-8";
 
                 int resultcode = 0;
-                Func.GetHttpPOST(msg, url, paramEncode, ref resultcode);
+                string sResult = Func.GetHttpPOST(msg, url, paramEncode, ref resultcode);
+                if (resultcode == 0)
+                    resp = sResult;
             }
             catch (Exception e)
             {

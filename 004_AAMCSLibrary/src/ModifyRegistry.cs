@@ -44,6 +44,7 @@ namespace AAMCSLibrary{
             {
                 Trace.WriteLine(e.ToString() );
             }
+            sk1?.Close();
 
             return data;
         }
@@ -72,6 +73,7 @@ namespace AAMCSLibrary{
             {
                 Trace.WriteLine(e.ToString() );
             }
+            sk1?.Close();
 
             return data;
         }
@@ -100,6 +102,7 @@ namespace AAMCSLibrary{
             {
                 Trace.WriteLine(e.ToString() );
             }
+            sk1?.Close();
         }
 
         /// <summary>
@@ -128,6 +131,7 @@ namespace AAMCSLibrary{
             {
                 Trace.WriteLine(e.ToString());
             }
+            sk1?.Close();
         }
     }
 }

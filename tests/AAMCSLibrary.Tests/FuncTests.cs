@@ -124,7 +124,7 @@ namespace AAMCSLibrary.Tests
         {
             using (TestServer srv = new TestServer(200, "ok"))
             {
-                Func.RequestCmdSSO("cmd=logon", new Uri(srv.Url).Port);
+                Assert.Equal("ok", Func.RequestCmdSSO("cmd=logon", new Uri(srv.Url).Port));
                 srv.Served.Wait(5000);
                 Assert.Equal("cmd=logon", srv.Body);
             }
@@ -167,6 +167,32 @@ namespace AAMCSLibrary.Tests
                         n += stream.Read(frame, n, 16 - n);
                     Assert.Equal("pong", Encoding.ASCII.GetString(frame, 0, 4));
                     Assert.Equal(new byte[12], frame.Skip(4).ToArray());
+                }
+            }
+            finally
+            {
+                server.StopServer();
+            }
+        }
+
+        [Fact]
+        public void TcpServerStartsAgainAfterAFailedStartAndClosesAClientItTurnsAway()
+        {
+            int port = TestServer.FreePort();
+            TcpListener taken = new TcpListener(System.Net.IPAddress.Loopback, port);
+            taken.Start();
+            TcpServer server = new TcpServer(o => "n|", 8);
+            server.StartServer("127.0.0.1", port);
+            taken.Stop();
+            server.StartServer("127.0.0.1", port);
+            try
+            {
+                using (TcpClient client = new TcpClient("127.0.0.1", port))
+                {
+                    NetworkStream stream = client.GetStream();
+                    stream.ReadTimeout = 5000;
+                    stream.Write(Encoding.ASCII.GetBytes("stop"), 0, 4);
+                    Assert.Equal(0, stream.Read(new byte[8], 0, 8));
                 }
             }
             finally
@@ -224,6 +250,14 @@ namespace AAMCSLibrary.Tests
             Assert.Equal("one" + Environment.NewLine + "two" + Environment.NewLine, Func.ReadFile(path));
             Func.WriteFile(path, "three", false);
             Assert.Equal("three" + Environment.NewLine, Func.ReadFile(path));
+        }
+
+        [Fact]
+        public void RunProcessWaitsForTheProgramWhenAskedTo()
+        {
+            string done = Path.Combine(Temp(), "done.txt");
+            Assert.True(Func.RunProcess("/bin/sh", "-c \"sleep 1; touch '" + done + "'\"", false, true));
+            Assert.True(File.Exists(done));
         }
     }
 }

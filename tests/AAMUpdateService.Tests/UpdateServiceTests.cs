@@ -134,6 +134,13 @@ namespace AAMUpdateService.Tests
             Assert.True(new AAMUpdateService().CheckProcess());
             Assert.EndsWith("AAMUpdate.exe update", WaitForLaunch().Trim());
 
+            // A client that leaves without a command leaves no thread busy behind it.
+            new TcpClient("127.0.0.1", 54545).Close();
+            Thread.Sleep(300);
+            TimeSpan cpu = Process.GetCurrentProcess().TotalProcessorTime;
+            Thread.Sleep(1000);
+            Assert.True((Process.GetCurrentProcess().TotalProcessorTime - cpu).TotalMilliseconds < 500);
+
             Assert.Equal(new[] { "start_ok", "update_nk" }, Handshake());
             Assert.Equal("1", TestRegistry.Raw("INSORUPD"));
         }
@@ -187,6 +194,31 @@ namespace AAMUpdateService.Tests
             File.Delete(InstDir + @"\b.txt");
             service.SessionChange(SessionChangeReason.SessionLock, 1);
             Assert.Equal("b", File.ReadAllText(InstDir + @"\b.txt"));
+        }
+
+        [Fact]
+        public void PeriodicCheckRunsOnePassAtATime()
+        {
+            string log = string.Format(@"{0}\AutoPassword Access Manager\Log\{1}\UpdateService_{2}.log", Environment.GetEnvironmentVariable("PROGRAMDATA"), DateTime.Today.ToString("yyyyMM"), DateTime.Today.ToString("yyyyMMdd"));
+            Func<int> restarts = () => File.Exists(log) ? File.ReadAllText(log).Split(new[] { "Restart AMService" }, StringSplitOptions.None).Length - 1 : 0;
+            AAMUpdateService service = new AAMUpdateService();
+            TestRegistry.Set("LoginStatus", "1");
+            TestRegistry.Set("AutoUpdate", "N");
+            TestRegistry.Set("LogonErrorCode", 0);
+            // The pass restarts AMService and waits three seconds for it.
+            TestRegistry.Set("AMServiceRun", "0");
+            for (int i = 0; i <= 60; i++)
+                service.OnProcessTimer(null, null);
+            int before = restarts();
+
+            Thread first = new Thread(() => service.OnProcessTimer(null, null));
+            first.Start();
+            Thread.Sleep(500);
+            service.OnProcessTimer(null, null);
+            first.Join();
+
+            Assert.Equal(before + 1, restarts());
+            Assert.Equal("1", TestRegistry.Raw("AMServiceRun"));
         }
 
         [Fact]

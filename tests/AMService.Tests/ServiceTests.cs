@@ -76,5 +76,14 @@ namespace AMService.Tests
             Assert.Equal("", NMMD5.GetFileHashMD5(path + ".missing"));
             Assert.Equal("", RMD160.GetFileHash(path + ".missing"));
         }
+
+        [Fact]
+        public void RunProcessWaitsForTheProgramWhenAskedTo()
+        {
+            string done = Path.GetTempFileName();
+            File.Delete(done);
+            Assert.True(Func.RunProcess("/bin/sh", "-c \"sleep 1; touch '" + done + "'\"", false, true));
+            Assert.True(File.Exists(done));
+        }
     }
 }

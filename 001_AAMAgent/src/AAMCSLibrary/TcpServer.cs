@@ -55,6 +55,7 @@ namespace AAMCSLibrary {
                 mThread.Start();
             } catch (Exception e) {
                 e.ToString();
+                m_bRun = false;// 启动失败，允许再次启动
             }
         }
 
@@ -152,6 +153,7 @@ namespace AAMCSLibrary {
             } catch (Exception e) {
                 e.ToString();
             }
+            (obj as TcpClient).Close();// 关闭连接
         }
     }
 }

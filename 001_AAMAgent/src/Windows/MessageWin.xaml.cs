@@ -120,6 +120,7 @@ namespace AAMAgent.Windows
                     process.StartInfo.UseShellExecute = true;
                     process.StartInfo.FileName = $"{m_sURL}";
                     process.Start();
+                    process.Dispose();
 
                 }));
             e.Handled = true;
@@ -157,6 +158,7 @@ namespace AAMAgent.Windows
         /// </summary>
         public void ResetInfo(List<string> list)
         {
+            m_list = list;
             ShowMessage(list[0], list[1], list[2], list[3]);
         }
 

@@ -79,7 +79,7 @@ namespace AAMCSLibrary
 			}
 			return false;
 		}
-		public static void  RunProcess(string sFile,string args,bool bAdmin,bool bWait)
+		public static bool  RunProcess(string sFile,string args,bool bAdmin,bool bWait)
 		{
 			try
 			{
@@ -92,11 +92,15 @@ namespace AAMCSLibrary
 				if(bAdmin) app.StartInfo.Verb = "runas";
 
 				app.Start();
+				if(bWait) app.WaitForExit();
+				app.Dispose();
+				return true;
 			}
 			catch (Exception e)
 			{
 				string sErr = e.ToString();
 			}		
+			return false;
 		}
 
 
@@ -392,6 +396,7 @@ namespace AAMCSLibrary
 				{
 					errcode = -1;
 				}
+				e.Response?.Close();
 			}
 			return result;
 		}
@@ -399,8 +404,7 @@ namespace AAMCSLibrary
 		//WpfPopup CallCmd
 		public static string RequestCmdSSO(string msg, int iPort)
 		{
-			// The POST result is discarded, so this always returns "9999", whatever the server
-			// answers.
+			// The server's answer, or "9999" when the POST fails.
 			string cmdResult = "9999";
 			try
 			{
@@ -409,6 +413,7 @@ namespace AAMCSLibrary
 				int errcode = 0;
 
 				var result = GetHttpPOST(msg, url, encode, ref errcode);
+				if (errcode == 0) cmdResult = result;
 
 			}
 			catch (Exception e)

@@ -60,6 +60,7 @@ namespace AAMCSLibrary
                 // Something went wrong
                 Trace.WriteLine(e.ToString());
             }
+            sk1?.Close();
             // Yields defaultString when the key or value is absent or any exception was traced.
             return returnString;
         }
@@ -94,6 +95,7 @@ namespace AAMCSLibrary
                 // Something went wrong
                 Trace.WriteLine(e.ToString());
             }
+            sk1?.Close();
             return returnString;
         }
 
@@ -124,6 +126,7 @@ namespace AAMCSLibrary
                 // Something went wrong
                 Trace.WriteLine(e.ToString());
             }
+            sk1?.Close();
         }
 
         // write a string value.
@@ -157,6 +160,7 @@ namespace AAMCSLibrary
                 // Something went wrong
                 Trace.WriteLine(e.ToString());
             }
+            sk1?.Close();
         }
     }
 }

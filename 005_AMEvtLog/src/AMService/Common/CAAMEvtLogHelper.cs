@@ -80,8 +80,9 @@ namespace AMService.Common
             {
                 if (!string.IsNullOrEmpty(strSourceName) && EventLog.SourceExists(strSourceName))
                 {
-                    EventLog eventLog = new EventLog(strSourceName);
+                    EventLog eventLog = new EventLog(strLogName);
                     eventLog.Clear();
+                    eventLog.Close();
                     EventLog.DeleteEventSource(strSourceName);
                     EventLog.Delete(strLogName);
                 }
@@ -120,9 +121,15 @@ namespace AMService.Common
             eventLog.Source = strSource;
             eventLog.Log = CAAMEvtLogConfig.s_evtLogName;
             // This uses the configured ID. Write errors, such as text over the length limit,
-            // propagate to the caller, unlike in the other two writers.
-            eventLog.WriteEntry(message, (EventLogEntryType)logEntryType, CAAMEvtLogConfig.n_evtID);
-            eventLog.Close();
+            // propagate to the caller, unlike in the other two writers; the log is closed first.
+            try
+            {
+                eventLog.WriteEntry(message, (EventLogEntryType)logEntryType, CAAMEvtLogConfig.n_evtID);
+            }
+            finally
+            {
+                eventLog.Close();
+            }
         }
 
         // 带错误类型的事件日志
@@ -134,6 +141,9 @@ namespace AMService.Common
                 {
                     logEntryType = (int)EventLogEntryType.Information;
                 }
+                // A malformed format, or a brace in text passed without args, throws here. The
+                // outer catch swallows it, so no entry is written.
+                string strmesg = String.Format(strformat, args);
                 EventLog eventLog = new EventLog();
                 if (!EventLog.SourceExists(CAAMEvtLogConfig.s_evtSource))
                 {
@@ -141,9 +151,6 @@ namespace AMService.Common
                 }
                 eventLog.Source = CAAMEvtLogConfig.s_evtSource;
                 eventLog.Log = CAAMEvtLogConfig.s_evtLogName;
-                // A malformed format, or a brace in text passed without args, throws here. The
-                // outer catch swallows it, so no entry is written.
-                string strmesg = String.Format(strformat, args);
                 try
                 {
                     // A failed write is ignored, and the log is still closed.
@@ -168,6 +175,7 @@ namespace AMService.Common
                 {
                     logEntryType = (int)EventLogEntryType.Information;
                 }
+                string strmesg = String.Format(strformat, args);
                 EventLog eventLog = new EventLog();
                 if (!EventLog.SourceExists(CAAMEvtLogConfig.s_evtSource))
                 {
@@ -175,7 +183,6 @@ namespace AMService.Common
                 }
                 eventLog.Source = CAAMEvtLogConfig.s_evtSource;
                 eventLog.Log = CAAMEvtLogConfig.s_evtLogName;
-                string strmesg = String.Format(strformat, args);
                 try
                 {
                     // nEvtID applies to this entry only, and the configured ID is left unchanged.

@@ -45,6 +45,7 @@ namespace AMService.Utils
             catch (Exception exception) //catch all errors
             {
                 AAMCSLibrary.Func.WriteLog(AAMCSLibrary.PublicVar.LogNumber.Info, "{0} ADD user Exception => {1}", AAMCSLibrary.Func.LogPos("AMService", "Add"), exception.ToString());
+                return false;
             }
             return true;
         }
