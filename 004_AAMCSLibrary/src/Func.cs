@@ -36,14 +36,14 @@ namespace AAMCSLibrary
         /// pass and LV_INF (2) and LV_DBG (8) are dropped. LV_ALL (255) passes because 255 &amp; 5
         /// = 5.
         /// </summary>
-        static int m_nNogLevel = (4 | 1);
+        static int m_nLogLevel = (LV_WRN | LV_ERR);
 
         static LogHelper Log;
 
         #region SendMessageToApp
         public const int WM_USER = 0x400;
 
-        public const int WM_STOPTRAY_MSG = 1224;        //Tray을 종료.2021-02-26
+        public const int WM_STOPTRAY_MSG = (WM_USER + 200);        //Tray을 종료.2021-02-26
 
         [DllImport("user32.dll")]
         public static extern IntPtr FindWindow(string lpClassName, string lpWindowName);
@@ -617,7 +617,7 @@ namespace AAMCSLibrary
 
             try
             {
-                if ((m_nNogLevel & nLogLevel) == 0) return; //log display flag
+                if ((m_nLogLevel & nLogLevel) == 0) return; //log display flag
 
                 // Placeholders that do not match args throw FormatException, which is swallowed,
                 // and the line is dropped.

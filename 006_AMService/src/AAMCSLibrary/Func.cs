@@ -524,7 +524,7 @@ namespace AAMCSLibrary
 			}	
 		}
 
-		private static int m_nNogLevel = (int)(LV_ERR | LV_WRN);
+		private static int m_nLogLevel = (LV_ERR | LV_WRN);
 
 		//log
 		public static void InitLog(string sFileName)
@@ -543,7 +543,7 @@ namespace AAMCSLibrary
 
 			try
 			{
-				if ((m_nNogLevel & nLogLevel) == 0)
+				if ((m_nLogLevel & nLogLevel) == 0)
 					return;
 
 				var sText = string.Format(strformat, args);
