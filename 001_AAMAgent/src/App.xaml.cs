@@ -189,7 +189,7 @@ namespace AAMAgent
                     }
                     else
                     {
-                        m_LogonProcessWin = new Windows.LogonProcessWin(101, 500, 350, true);
+                        m_LogonProcessWin = new Windows.LogonProcessWin(ProcessID.FINGERPRINT, 500, 350, true);
                         m_LogonProcessWin.Show();
                     }
                     return;
@@ -479,7 +479,7 @@ namespace AAMAgent
                             }
                             else
                             {
-                                m_LogonProcessWin = new Windows.LogonProcessWin(101, 500, 350);
+                                m_LogonProcessWin = new Windows.LogonProcessWin(ProcessID.FINGERPRINT, 500, 350);
                                 m_LogonProcessWin.Show();
                             }
                         }

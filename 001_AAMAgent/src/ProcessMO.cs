@@ -46,9 +46,9 @@ namespace AAMAgent
             switch (p_iProcessID)
             {
                 case ProcessID.FINGERPRINT:
-                    FingerprintVM vm11 = new FingerprintVM();
-                    vm11.Init(m_ProcessDelegate);
-                    p_ucMain = new FingerprintUC(vm11);
+                    FingerprintVM fingerprintVM = new FingerprintVM();
+                    fingerprintVM.Init(m_ProcessDelegate);
+                    p_ucMain = new FingerprintUC(fingerprintVM);
                     break;
                 case ProcessID.MESSAGE_BOX:
                     // Reads the parameters that Common.ShowMessageBox stored. The casts throw if
@@ -56,9 +56,9 @@ namespace AAMAgent
                     string sMsg = Common.g_dicMessagBoxParam[STR.MSG] as string;
                     bool bOK = (bool)Common.g_dicMessagBoxParam[STR.OK];
                     bool bCancel = (bool)Common.g_dicMessagBoxParam[STR.CANCEL];
-                    MessageBoxVM vm12 = new MessageBoxVM();
-                    vm12.Init(sMsg, bOK, bCancel, m_ProcessDelegate);
-                    p_ucMain = new MessageBoxUC(vm12);
+                    MessageBoxVM messageBoxVM = new MessageBoxVM();
+                    messageBoxVM.Init(sMsg, bOK, bCancel, m_ProcessDelegate);
+                    p_ucMain = new MessageBoxUC(messageBoxVM);
                     break;
             }
         }

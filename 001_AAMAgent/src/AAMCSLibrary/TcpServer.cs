@@ -99,14 +99,14 @@ namespace AAMCSLibrary {
         private void RunClient(object obj) {
             NetworkStream stream = (obj as TcpClient).GetStream();
             byte[] buffer = new byte[TRAN_DATA_LEN];
-            byte[] sendData = new byte[TRAN_DATA_LEN];
             byte[] resetData = new byte[TRAN_DATA_LEN];
-            for (int i = 0; i < sendData.Length; i++) {
-                sendData[i] = 0;
+            byte[] sendData = new byte[TRAN_DATA_LEN];
+            for (int i = 0; i < resetData.Length; i++) {
+                resetData[i] = 0;
             }
             try {
                 while (m_bRun) {
-                    Array.Copy(sendData, buffer, sendData.Length);
+                    Array.Copy(resetData, buffer, resetData.Length);
 
                     // Every pass reads into a buffer that was just zeroed, so a message shorter
                     // than the last one leaves no leftover bytes for the trailing-NUL trim to
@@ -125,9 +125,9 @@ namespace AAMCSLibrary {
                                         byte[] bytes = Encoding.ASCII.GetBytes(sArray[1]);
 
                                         // The reply always goes out as a full fixed-size frame of
-                                        // TRAN_DATA_LEN bytes. It is re-zeroed from sendData first
+                                        // TRAN_DATA_LEN bytes. It is re-zeroed from resetData first
                                         // so that a short reply is padded with NULs.
-                                        Array.Copy(sendData, resetData, sendData.Length);
+                                        Array.Copy(resetData, sendData, resetData.Length);
                                         int iLen = bytes.Length;
                                         // At most TRAN_DATA_LEN - 1 payload bytes are copied, so
                                         // the last byte of the frame is always 0. For example,
@@ -136,8 +136,8 @@ namespace AAMCSLibrary {
                                         if (bytes.Length > TRAN_DATA_LEN - 1) {
                                             iLen = TRAN_DATA_LEN - 1;
                                         }
-                                        Array.Copy(bytes, resetData, iLen);
-                                        stream.Write(resetData, 0, resetData.Length);
+                                        Array.Copy(bytes, sendData, iLen);
+                                        stream.Write(sendData, 0, sendData.Length);
                                     }
                                 } else {
                                     break;

@@ -34,9 +34,9 @@ namespace AAMAgent.Windows
             // directly.
             switch (m_ProcessMO.p_iProcessID)
             {
-                case 100: Title = "AAMAgent_LogonProcessWin"; break;
-                case 101: Title = "AAMAgent_FingerPrintWin"; break;
-                case 102: Title = "AAMAgent_MessageBoxWin"; break;
+                case ProcessID.APPROVE_AUTH: Title = "AAMAgent_LogonProcessWin"; break;
+                case ProcessID.FINGERPRINT: Title = "AAMAgent_FingerPrintWin"; break;
+                case ProcessID.MESSAGE_BOX: Title = "AAMAgent_MessageBoxWin"; break;
             }
 
             // タイトルロゴ
@@ -62,9 +62,9 @@ namespace AAMAgent.Windows
         {
             if (sParam == "OK" || sParam == "Cancel")
             {
-                // Only process 102 passes its result back to the caller's delegate, and it does so
+                // Only the message box passes its result back to the caller's delegate, and it does so
                 // before the window closes.
-                if (m_ProcessMO.p_iProcessID == 102)
+                if (m_ProcessMO.p_iProcessID == ProcessID.MESSAGE_BOX)
                     m_MessageBoxDelegate?.Invoke(sParam);
 
                 Close();

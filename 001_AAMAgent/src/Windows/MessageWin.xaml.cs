@@ -79,7 +79,7 @@ namespace AAMAgent.Windows
             catch (Exception ex)
             {
                 String sErrInfo = ex.ToString();
-                Func.WriteLog(1, "{0} ShowMessage {1}", Func.LogPos("aamagent", "ShowMessage"), sErrInfo);
+                Func.WriteLog(Common.LOG_ERROR, "{0} ShowMessage {1}", Func.LogPos("aamagent", "ShowMessage"), sErrInfo);
             }
         }
 
