@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Input;
 using System.Windows.Interop;
-using IntPtr = System.IntPtr;
 
 namespace AAMUpdate
 {

@@ -649,9 +649,9 @@ namespace AAMUpdateService
                 {
                     try
                     {
-                        if (File.Exists(deleteUpdateFile.ToString()))
+                        if (File.Exists(deleteUpdateFile))
                         {
-                            File.Delete(deleteUpdateFile.ToString());
+                            File.Delete(deleteUpdateFile);
 
                             reg.Write("DeleteUpdateFile", "", RegistryValueKind.String);
                         }
@@ -891,26 +891,26 @@ namespace AAMUpdateService
         {
             string strFilePath = @"C:\AutoPasswordAccessManager\AMServiceAgent.exe";
 
-            Version nAMServiceAgentVerExe = null;
+            Version verAMServiceAgentExe = null;
             if (File.Exists(strFilePath))
             {
                 string strFileVersion = Func.GetVersion(@"C:\AutoPasswordAccessManager\AMServiceAgent.exe");
 
-                nAMServiceAgentVerExe = new Version(strFileVersion);
+                verAMServiceAgentExe = new Version(strFileVersion);
             }
 
             string strFilePathProgramData = @"c:\ProgramData\AutoPassword Access Manager\AMServiceAgent.exe";
 
-            Version nAMServiceAgentVerProgramData = null;
+            Version verAMServiceAgentProgramData = null;
             if (File.Exists(strFilePathProgramData))
             {
                 string strFileVersion = Func.GetVersion(@"c:\ProgramData\AutoPassword Access Manager\AMServiceAgent.exe");
-                nAMServiceAgentVerProgramData = new Version(strFileVersion);
+                verAMServiceAgentProgramData = new Version(strFileVersion);
             }
 
-            if (nAMServiceAgentVerExe != null && nAMServiceAgentVerProgramData != null)
+            if (verAMServiceAgentExe != null && verAMServiceAgentProgramData != null)
             {
-                if (nAMServiceAgentVerExe < nAMServiceAgentVerProgramData)
+                if (verAMServiceAgentExe < verAMServiceAgentProgramData)
                 {
                     Func.KillProcessAll("AMServiceAgent");
 

@@ -71,7 +71,7 @@ namespace AAMCSLibrary
             RegistryKey rk = BaseRegistryKey;
             // Open a subKey as read-only
             RegistryKey sk1 = rk.OpenSubKey(@SubKey);
-            int returnString = defaultValue;
+            int returnValue = defaultValue;
             try
             {
                 // If the RegistrySubKey doesn't exist -> (null)
@@ -86,7 +86,7 @@ namespace AAMCSLibrary
                     {
                         // Convert.ToInt32 throws on non-numeric text or values outside int range;
                         // that falls to the catch and the default is kept.
-                        returnString = Convert.ToInt32(sk1.GetValue(keyName.ToUpper()));
+                        returnValue = Convert.ToInt32(sk1.GetValue(keyName.ToUpper()));
                     }
                 }
             }
@@ -96,7 +96,7 @@ namespace AAMCSLibrary
                 Trace.WriteLine(e.ToString());
             }
             sk1?.Close();
-            return returnString;
+            return returnValue;
         }
 
         // write data.

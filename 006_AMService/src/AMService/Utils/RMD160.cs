@@ -17,11 +17,11 @@ namespace AMService.Utils
             string GetHash = string.Empty;
             try
             {
-                using (RIPEMD160 md5 = RIPEMD160.Create())
+                using (RIPEMD160 ripemd160 = RIPEMD160.Create())
                 {
                     using (FileStream fileStream = File.OpenRead(filename))
                     {
-                        byte[] GetHashByte = md5.ComputeHash(fileStream);
+                        byte[] GetHashByte = ripemd160.ComputeHash(fileStream);
                         GetHash = BitConverter.ToString(GetHashByte).Replace("-", "").ToUpper().Trim();
                     }
                 }
